@@ -154,15 +154,15 @@ public class MidiInput : MonoBehaviour
 						break;
 					case 66:
 						if (bytes[2] > 0)
-							OnCenterPedalOn(PedalEnum.right, bytes[2]);
+							OnCenterPedalOn(PedalEnum.center, bytes[2]);
 						else
-							OnCenterPedalOff(PedalEnum.right, bytes[2]);
+							OnCenterPedalOff(PedalEnum.center, bytes[2]);
 						break;
 					case 67:
 						if (bytes[2] > 0)
-							OnLeftPedalOn(PedalEnum.right, bytes[2]);
+							OnLeftPedalOn(PedalEnum.left, bytes[2]);
 						else
-							OnLeftPedalOff(PedalEnum.right, bytes[2]);
+							OnLeftPedalOff(PedalEnum.left, bytes[2]);
 						break;
 					default:
 						break;

@@ -105,6 +105,8 @@ public class MidiSequencer : MonoBehaviour
 	{
 		sequencerState = SequencerState.playing;
 		sequencer.Start();
+		
+		OnPlayingStarted(new System.EventArgs());
 	}
 
 	/// <summary>
@@ -581,58 +583,19 @@ public class MidiSequencer : MonoBehaviour
 					// NoteOn into a NoteOff, for example 40 * 0.01 becomes 0.
 					data[2] = (byte)(data[2] * volume);
 					
-					// When both filters are on, a message passing both raises the note event
-					// twice, and a disabled channel or track blocks forwarding and MIDI out.
-					if (useChannels == true || useTracks == true)
+					// With useChannels its channel, and with useTracks its track, must be enabled; a
+					// blocked note raises no event and is neither forwarded nor sent to MIDI out.
+					if ((useChannels == true && channels[chmsg.MidiChannel].enabled == false) || (useTracks == true && tracks[chmsg.TrackID].enabled == false))
 					{
-						if (useChannels == true)
-						{
-							if (channels[chmsg.MidiChannel].enabled == true)
-							{
-								if (data[2] == 0)
-								{
-									OnNoteOff(data[1], data[2]);
-								}
-								else
-								{
-									OnNoteOn(data[1], data[2]);
-								}
-							}
-							else
-							{
-								sendmessage = false;
-							}
-						}
-						
-						if (useTracks == true)
-						{
-							if (tracks[chmsg.TrackID].enabled == true)
-							{
-								if (data[2] == 0)
-								{
-									OnNoteOff(data[1], data[2]);
-								}
-								else
-								{
-									OnNoteOn(data[1], data[2]);
-								}
-							}
-							else
-							{
-								sendmessage = false;
-							}
-						}
+						sendmessage = false;
+					}
+					else if (data[2] == 0)
+					{
+						OnNoteOff(data[1], data[2]);
 					}
 					else
 					{
-						if (data[2] == 0)
-						{
-							OnNoteOff(data[1], data[2]);
-						}
-						else
-						{
-							OnNoteOn(data[1], data[2]);
-						}
+						OnNoteOn(data[1], data[2]);
 					}
 					
 					break;
@@ -670,12 +633,12 @@ public class MidiSequencer : MonoBehaviour
 							
 							if (data[2] > 0)
 							{
-								OnCenterPedalOn(PedalEnum.right, data[2]);
+								OnCenterPedalOn(PedalEnum.center, data[2]);
 								centerPedalDown[chmsg.MidiChannel] = true;
 							}
 							else
 							{
-								OnCenterPedalOff(PedalEnum.right, data[2]);
+								OnCenterPedalOff(PedalEnum.center, data[2]);
 								centerPedalDown[chmsg.MidiChannel] = false;
 							}
 							
@@ -685,12 +648,12 @@ public class MidiSequencer : MonoBehaviour
 							
 							if (data[2] > 0)
 							{
-								OnLeftPedalOn(PedalEnum.right, data[2]);
+								OnLeftPedalOn(PedalEnum.left, data[2]);
 								leftPedalDown[chmsg.MidiChannel] = true;
 							}
 							else
 							{
-								OnLeftPedalOff(PedalEnum.right, data[2]);
+								OnLeftPedalOff(PedalEnum.left, data[2]);
 								leftPedalDown[chmsg.MidiChannel] = false;
 							}
 							

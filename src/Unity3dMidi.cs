@@ -120,6 +120,7 @@ public class Unity3dMidi : MonoBehaviour
 
 		if (aMidiId >= instrument.MidiStartIdx && aMidiId <= instrument.MidiEndIdx)
 		{
+			voices[aMidiId].audio.Stop();
 		}
 	}
 }
