@@ -140,7 +140,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// Drops every component, coroutine, preference and input, and starts again at frame 0.
+		/// Drops every component, coroutine, preference and input; time and frames go on.
 		/// </summary>
 		public static void Reset()
 		{
@@ -151,8 +151,6 @@ namespace UnityEngine
 			Axes.Clear();
 			PlayerPrefs.Values.Clear();
 			m_Click = null;
-			m_Time = 0;
-			Time.frameCount = 0;
 			Time.timeScale = 1f;
 		}
 
