@@ -26,8 +26,13 @@ public abstract class Scene : IDisposable
 	{
 		Engine.SendMessage("OnApplicationQuit");
 		Engine.Reset();
-		// MidiIn keeps the batch of the frame it last fetched in: start on a new frame.
-		Engine.Frame(0);
+		// MidiIn keeps the batch of the frame it last fetched in (frame 1 before any fetch): start
+		// on a new frame after it.
+		do
+		{
+			Engine.Frame(0);
+		}
+		while (Time.frameCount < 2);
 		foreach (Type type in new[] { typeof(MidiSequencer), typeof(MidiInput), typeof(MidiOut) })
 		{
 			foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic).Where(field => typeof(Delegate).IsAssignableFrom(field.FieldType)))
