@@ -12,13 +12,12 @@ using System.Reflection;
 namespace UnityEngine
 {
 	/// <summary>
-	/// A control that OnGUI drew: its kind (Box, Button, Label, SelectionGrid), text and place.
+	/// A control that OnGUI drew: its kind (Box, Button, Label, SelectionGrid) and text.
 	/// </summary>
 	public class GuiControl
 	{
 		public string Kind;
 		public string Text;
-		public Rect Rect;
 	}
 
 	public static class Engine
@@ -162,9 +161,9 @@ namespace UnityEngine
 		/// <summary>
 		/// Records a control; returns whether the queued click is on it.
 		/// </summary>
-		internal static bool Draw(string aKind, string aText, Rect aPosition)
+		internal static bool Draw(string aKind, string aText)
 		{
-			Controls.Add(new GuiControl { Kind = aKind, Text = aText, Rect = aPosition });
+			Controls.Add(new GuiControl { Kind = aKind, Text = aText });
 			if (m_Click == aText && m_ClickOccurrence-- == 0)
 			{
 				m_Click = null;

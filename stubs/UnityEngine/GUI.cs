@@ -25,49 +25,37 @@ namespace UnityEngine
 
 		public static void Box(Rect aPosition, string aText)
 		{
-			Engine.Draw("Box", aText, aPosition);
+			Engine.Draw("Box", aText);
 		}
 
 		public static bool Button(Rect aPosition, string aText)
 		{
-			return Engine.Draw("Button", aText, aPosition);
+			return Engine.Draw("Button", aText);
 		}
 
 		public static bool Button(Rect aPosition, string aText, GUIStyle aStyle)
 		{
-			return Engine.Draw("Button", aText, aPosition);
+			return Engine.Draw("Button", aText);
 		}
 	}
 
 	public class GUILayoutOption
 	{
-		internal float Width;
 	}
 
-	/// <summary>
-	/// Lays controls out top to bottom in the current area, one row of RowHeight each.
-	/// </summary>
 	public static class GUILayout
 	{
-		private const float RowHeight = 20f;
-
-		private static Rect m_Area = new Rect(0, 0, Screen.width, Screen.height);
-		private static float m_Top = 0;
-
 		public static void BeginArea(Rect aScreenRect)
 		{
-			m_Area = aScreenRect;
-			m_Top = 0;
 		}
 
 		public static void EndArea()
 		{
-			BeginArea(new Rect(0, 0, Screen.width, Screen.height));
 		}
 
 		public static void Label(string aText)
 		{
-			Engine.Draw("Label", aText, NextRow(m_Area.width));
+			Engine.Draw("Label", aText);
 		}
 
 		/// <summary>
@@ -75,17 +63,10 @@ namespace UnityEngine
 		/// </summary>
 		public static int SelectionGrid(int aSelected, string[] aTexts, int anXCount, GUIStyle aStyle, params GUILayoutOption[] anOptions)
 		{
-			float width = anOptions.Length > 0 ? anOptions[0].Width : m_Area.width;
 			int selected = aSelected;
-			Rect row = new Rect();
 			for (int a = 0; a < aTexts.Length; a++)
 			{
-				if (a % anXCount == 0)
-				{
-					row = NextRow(width);
-				}
-				Rect cell = new Rect(row.x + a % anXCount * width / anXCount, row.y, width / anXCount, RowHeight);
-				if (Engine.Draw("SelectionGrid", aTexts[a], cell))
+				if (Engine.Draw("SelectionGrid", aTexts[a]))
 				{
 					selected = a;
 				}
@@ -95,14 +76,7 @@ namespace UnityEngine
 
 		public static GUILayoutOption Width(float aWidth)
 		{
-			return new GUILayoutOption { Width = aWidth };
-		}
-
-		private static Rect NextRow(float aWidth)
-		{
-			Rect row = new Rect(m_Area.x, m_Area.y + m_Top, aWidth, RowHeight);
-			m_Top += RowHeight;
-			return row;
+			return new GUILayoutOption();
 		}
 	}
 }
