@@ -251,13 +251,15 @@ public class MidiSelection : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Runs on the garbage collector's finalizer thread at an unknown time, not when the object is
-	/// destroyed.
+	/// Runs when the object is destroyed: silences MIDI out and disconnects both devices.
 	/// </summary>
-	~MidiSelection()
+	void OnDestroy()
 	{
 		MidiOut.AllSoundOff();
 		MidiOut.ResetAllControllers();
+		
+		MidiOutPlugin.Close();
+		MidiInPlugin.Close();
 		
 		midiOutPlugin = null;
 		midiInPlugin = null;

@@ -179,9 +179,12 @@ public class MidiSequencer : MonoBehaviour
 	/// </summary>
 	public void ResendMidiInitSequence()
 	{
-		for (int a = 0; a < midiInitSequence.Count; a++)
+		lock(lockObject)
 		{
-			channelMessages.Add(midiInitSequence[a]);
+			for (int a = 0; a < midiInitSequence.Count; a++)
+			{
+				channelMessages.Add(midiInitSequence[a]);
+			}
 		}
 	}
 	
@@ -518,8 +521,8 @@ public class MidiSequencer : MonoBehaviour
 		MidiOut.ResetAllControllers();
 
 		var textasset = Resources.Load(aFileNameWithoutExt) as TextAsset;
-		// A missing resource gives null here, so the name must point to an existing TextAsset.
-		if (textasset.bytes.Length > 0)
+		// A missing resource gives null here and is taken as an empty file.
+		if (textasset != null && textasset.bytes.Length > 0)
 		{//not empty:
 			MemoryStream memoryStream = new MemoryStream(textasset.bytes);
 			sequence.LoadFromMemoryStream(memoryStream);
@@ -569,7 +572,12 @@ public class MidiSequencer : MonoBehaviour
 		{
 			sendmessage = true;
 
-			chmsg = channelMessages[0];
+			// Only this thread removes, so the count read above holds; the lock waits out an add
+			// that is still under way.
+			lock(lockObject)
+			{
+				chmsg = channelMessages[0];
+			}
 			
 			var data = chmsg.GetBytes();
 			
@@ -583,9 +591,10 @@ public class MidiSequencer : MonoBehaviour
 					// NoteOn into a NoteOff, for example 40 * 0.01 becomes 0.
 					data[2] = (byte)(data[2] * volume);
 					
-					// With useChannels its channel, and with useTracks its track, must be enabled; a
-					// blocked note raises no event and is neither forwarded nor sent to MIDI out.
-					if ((useChannels == true && channels[chmsg.MidiChannel].enabled == false) || (useTracks == true && tracks[chmsg.TrackID].enabled == false))
+					// With useChannels its channel, and with useTracks its track, must be enabled (a
+					// track that the file lacks is not); a blocked note raises no event and is neither
+					// forwarded nor sent to MIDI out.
+					if ((useChannels == true && channels[chmsg.MidiChannel].enabled == false) || (useTracks == true && (chmsg.TrackID >= tracks.Length || tracks[chmsg.TrackID].enabled == false)))
 					{
 						sendmessage = false;
 					}
@@ -684,7 +693,7 @@ public class MidiSequencer : MonoBehaviour
 			
 			if (recordMidiInitSequence == true)
 			{
-				midiInitSequence.Add(channelMessages[0]);
+				midiInitSequence.Add(chmsg);
 			}
 			
 			lock(lockObject)

@@ -52,10 +52,13 @@ public class MidiSettings : MonoBehaviour
 		MidiOut.SetInstrument(instrument);
 	}
 
-	~MidiSettings()
+	void OnDestroy()
 	{
 		MidiOut.AllSoundOff();
 		MidiOut.ResetAllControllers();
+		
+		MidiOutPlugin.Close();
+		MidiInPlugin.Close();
 		
 		midiOutPlugin = null;
 		midiInPlugin = null;

@@ -14,6 +14,9 @@ public class DeviceTests : Scene
 		Loopback(ProgramEnum.Violin);
 
 		Assert.Equal(new[] { "C2 28 00" }, Received());
+		Engine.SendMessage("OnDestroy");
+		MidiOut.NoteOn(60, 1);
+		Assert.Empty(Received());
 	}
 
 	[Fact]
@@ -51,6 +54,10 @@ public class DeviceTests : Scene
 		Engine.Frame(0);
 		Engine.Frame(0);
 		Assert.Equal(new[] { "Midi" }, Engine.Controls.Select(control => control.Text));
+
+		Engine.SendMessage("OnDestroy");
+		MidiOut.NoteOn(62, 1);
+		Assert.Empty(Received());
 	}
 
 	[Fact]
@@ -85,7 +92,7 @@ public class DeviceTests : Scene
 	}
 
 	[Fact]
-	public void ChannelNoneSendsNothingButAControlNamedNone()
+	public void ChannelNoneSendsNothing()
 	{
 		MidiOut.channel = ChannelEnum.None;
 		MidiOut.SetInstrument(ProgramEnum.Flute);
@@ -93,10 +100,8 @@ public class DeviceTests : Scene
 		MidiOut.NoteOff(60);
 		MidiOut.Pedal(PedalEnum.right, 127);
 		MidiOut.SendControl((byte)7, 100);
-		Assert.Empty(sent);
-
 		MidiOut.SendControl(ControlEnum.None, 0);
-		Assert.Single(sent);
+		Assert.Empty(sent);
 	}
 
 	[Fact]
@@ -147,7 +152,7 @@ public class InputTests : Scene
 	[Fact]
 	public void ANoteFromTheDeviceBecomesAChannelMessageAndANoteEventAndIsEchoed()
 	{
-		Add<MidiInput>(input => { input.volume = 0.5f; input.midiChannel = ChannelEnum.Channel3; input.trackId = 4; input.midiOut = true; });
+		MidiInput input = Add<MidiInput>(input => { input.volume = 0.5f; input.midiChannel = ChannelEnum.Channel3; input.trackId = 4; input.midiOut = true; });
 		MidiOut.NoteOn(60, 100);
 		sent.Clear();
 		Engine.Frame(0);
@@ -156,6 +161,13 @@ public class InputTests : Scene
 		Assert.Equal((ChannelCommand.NoteOn, 60, 50, 2, 4, true), (message.Command, message.Data1, message.Data2, message.MidiChannel, message.TrackID, message.MidiInMessage));
 		Assert.Equal(new[] { "on 60 100" }, events);
 		Assert.Equal(new[] { "92 3C 32" }, sent.Select(bytes => Hex(bytes)));
+
+		input.volume = 3;
+		Received();
+		MidiOut.NoteOn(61, 100);
+		sent.Clear();
+		Engine.Frame(0);
+		Assert.Equal(new[] { "92 3D 64" }, sent.Select(bytes => Hex(bytes)));
 	}
 
 	[Fact]

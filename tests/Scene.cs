@@ -40,7 +40,7 @@ public abstract class Scene : IDisposable
 				field.SetValue(null, null);
 			}
 		}
-		// Finalizers of earlier plugins and settings close and reset devices: let them run now.
+		// Finalizers of earlier plugins close and reset devices: let them run now.
 		MidiSettings.midiInPlugin = null;
 		MidiSettings.midiOutPlugin = null;
 		MidiSelection.midiInPlugin = null;

@@ -157,7 +157,7 @@ public class SequencerTests : Scene
 	}
 
 	[Fact]
-	public void AFileLoadsFromResourcesAndDataThatIsNotMidiIsRefused()
+	public void AFileLoadsFromResourcesAndAMissingOneOrDataThatIsNotMidiIsRefused()
 	{
 		Engine.ResourcesFolder = Directory.CreateTempSubdirectory().FullName;
 		File.WriteAllBytes(Path.Combine(Engine.ResourcesFolder, "song.bytes"), song);
@@ -165,6 +165,7 @@ public class SequencerTests : Scene
 
 		Assert.True(sequencer.LoadMidiFileFromResources("song"));
 		Assert.Equal(2, sequencer.tracks.Length);
+		Assert.False(sequencer.LoadMidiFileFromResources("missing"));
 		Assert.Throws<InvalidDataException>(() => sequencer.LoadMidiTextAsset(new TextAsset("text", new byte[] { 0x68, 0x65, 0x6C, 0x6C, 0x6F, 0, 0, 0 })));
 	}
 

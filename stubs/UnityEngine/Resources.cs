@@ -17,7 +17,7 @@ namespace UnityEngine
 		/// </summary>
 		public static Object Load(string aPath)
 		{
-			string folder = Path.Combine(Engine.ResourcesFolder, Path.GetDirectoryName(aPath));
+			string folder = Path.Combine(Engine.ResourcesFolder, Path.GetDirectoryName(aPath) ?? "");
 			string name = Path.GetFileName(aPath);
 			if (name.Length == 0 || !Directory.Exists(folder))
 			{

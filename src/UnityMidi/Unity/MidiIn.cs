@@ -430,9 +430,7 @@ namespace UnityMidi.Unity
 		/// <returns>MidiOutPlugin.SendShortMessage()'s flag</returns>
 		public static int SendControl(ControlEnum aControl, byte aValue)
 		{
-			// Unlike the other senders, a ControlEnum.None control still goes out when the channel
-			// is None.
-			if (channel == ChannelEnum.None && aControl != ControlEnum.None) return 0;
+			if (channel == ChannelEnum.None) return 0;
 			OnControlEvent2(channel, aControl, aValue);
 			return SendShortMessage((byte)(0xb0|(int)channel), (byte)aControl, aValue);
 		}
