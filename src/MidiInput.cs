@@ -176,7 +176,7 @@ public class MidiInput : MonoBehaviour
 			// multiplied by volume, which counts as 1 outside 0..1 as for notes. The channel is
 			// ORed into the status byte.
 			if (midiOut)
-				MidiOut.SendShortMessage((byte)(bytes[0] | (midiChannel == ChannelEnum.None ? 0:(int)midiChannel)), bytes[1], (byte)((float)Mathf.RoundToInt((float)bytes[2]) * (volume >= 0f && volume <= 1f ? volume : 1))); // Thru
+				MidiOut.SendShortMessage((byte)(bytes[0] | (midiChannel == ChannelEnum.None ? 0:(int)midiChannel)), bytes[1], (byte)(Mathf.RoundToInt(bytes[2]) * (volume >= 0f && volume <= 1f ? volume : 1))); // Thru
         }
 	}
 }

@@ -207,7 +207,7 @@ public class MidiSequencer : MonoBehaviour
 		
 		builder.Build();
 		
-		ChannelMessage msg = builder.Result as ChannelMessage;
+		ChannelMessage msg = builder.Result;
 		
 		msg.TrackID = 0;
 		
@@ -224,7 +224,7 @@ public class MidiSequencer : MonoBehaviour
 		
 		builder.Build();
 		
-		ChannelMessage msg = (ChannelMessage)builder.Result;
+		ChannelMessage msg = builder.Result;
 		
 		msg.TrackID = 0;
 		

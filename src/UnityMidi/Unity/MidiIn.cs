@@ -311,7 +311,7 @@ namespace UnityMidi.Unity
 			// Program Change status is 0xC0 with the channel in the low four bits, e.g. channel 2
 			// gives 0xC2. The channel value must be 0–15, or the OR changes the status nibble. The
 			// trailing 0 fills the unused second data byte.
-			return SendShortMessage((byte)(0xc0|(int)channel), (byte)(int)anInstrument, 0);
+			return SendShortMessage((byte)(0xc0|(int)channel), (byte)anInstrument, 0);
 		}
 		/// <summary>
 		/// Set the instrument for the specified channel.
@@ -375,7 +375,7 @@ namespace UnityMidi.Unity
 			OnNoteOffEvent1(channel, aNoteIndex);
 			// Note Off status is 0x80 with the channel in the low four bits, sent with release
 			// velocity 0.
-			return SendShortMessage((byte)(0x80|(int)channel), aNoteIndex, (byte)0);
+			return SendShortMessage((byte)(0x80|(int)channel), aNoteIndex, 0);
 		}
 		/// <summary>
 		/// NoteOff
@@ -461,7 +461,7 @@ namespace UnityMidi.Unity
 			// Sound Off.
 			for (int i = 0; i < 16; i++)
 			{
-				Info = SendShortMessage((byte)((int)(0xb0|i)), 0x78, 0);
+				Info = SendShortMessage((byte)(0xb0|i), 0x78, 0);
 			}
 			// Only the result of the last of the 16 sends is returned.
 			return Info;
@@ -480,7 +480,7 @@ namespace UnityMidi.Unity
 			for (int i = 0; i < 16; i++)
 			{
 				// Controller 0x79 is Reset All Controllers, sent on every channel.
-				Info = SendShortMessage((byte)((int)(0xb0|i)), 0x79, 0);
+				Info = SendShortMessage((byte)(0xb0|i), 0x79, 0);
 			}			
 			return Info;
 		}		

@@ -80,7 +80,6 @@ namespace UnityMidi.Unity
 
 		public static int PopMessage(out MidiMessage aMidiMessage)
 		{
-			int Info=0;
 			// An out parameter must be assigned on every path, so an empty message comes back when
 			// nothing is queued.
 			aMidiMessage = new MidiMessage();
@@ -97,12 +96,10 @@ namespace UnityMidi.Unity
 				aMidiMessage.m_Data1   = data[2];
 				// Returns 1 when a message was taken and 0 when the queue was empty; Fetch loops
 				// while the result is positive.
-				Info = 1;
+				return 1;
 			}
-			else
-				Info = 0;
 			
-			return Info;
+			return 0;
 		}
 		
 	}

@@ -69,7 +69,7 @@ namespace UnityMidi.Unity
 		public float normalizedVelocity
 		{
 			// Divides by 128, so the top velocity 127 gives about 0.992 and never reaches 1.
-			get{ return (float)m_Data1/128f; }
+			get{ return m_Data1/128f; }
 		}
 
 		#endregion
