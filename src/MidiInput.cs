@@ -146,19 +146,19 @@ public class MidiInput : MonoBehaviour
 					// These are standard MIDI controller numbers: 64 is sustain, 66 sostenuto and
 					// 67 soft pedal. A value of 0 counts as released, and any other value as
 					// pressed.
-					case 64:
+					case (byte)PedalEnum.right:
 						if (bytes[2] > 0)
 							OnRightPedalOn(PedalEnum.right, bytes[2]);
 						else
 							OnRightPedalOff(PedalEnum.right, bytes[2]);
 						break;
-					case 66:
+					case (byte)PedalEnum.center:
 						if (bytes[2] > 0)
 							OnCenterPedalOn(PedalEnum.center, bytes[2]);
 						else
 							OnCenterPedalOff(PedalEnum.center, bytes[2]);
 						break;
-					case 67:
+					case (byte)PedalEnum.left:
 						if (bytes[2] > 0)
 							OnLeftPedalOn(PedalEnum.left, bytes[2]);
 						else

@@ -622,7 +622,7 @@ public class MidiSequencer : MonoBehaviour
 							
 						// Controllers 64, 66 and 67 map to the right, center and left pedals; any
 						// value above 0 counts as pressed.
-						case 64:
+						case (int)PedalEnum.right:
 							
 							if (data[2] > 0)
 							{
@@ -638,7 +638,7 @@ public class MidiSequencer : MonoBehaviour
 							
 							break;
 							
-						case 66:
+						case (int)PedalEnum.center:
 							
 							if (data[2] > 0)
 							{
@@ -653,7 +653,7 @@ public class MidiSequencer : MonoBehaviour
 							
 							break;
 							
-						case 67:
+						case (int)PedalEnum.left:
 							
 							if (data[2] > 0)
 							{

@@ -311,7 +311,7 @@ namespace UnityMidi.Unity
 			// Program Change status is 0xC0 with the channel in the low four bits, e.g. channel 2
 			// gives 0xC2. The channel value must be 0–15, or the OR changes the status nibble. The
 			// trailing 0 fills the unused second data byte.
-			return SendShortMessage((byte)(0xc0|(int)channel), (byte)anInstrument, 0);
+			return SendShortMessage((byte)((int)CommandEnum.Program|(int)channel), (byte)anInstrument, 0);
 		}
 		/// <summary>
 		/// Set the instrument for the specified channel.
@@ -324,7 +324,7 @@ namespace UnityMidi.Unity
 			OnInstrumentEvent1(channel, anInstrument);
 			// Same as the ProgramEnum overload, but raises InstrumentEvent1 with the raw program
 			// number.
-			return SendShortMessage((byte)(0xc0|(int)channel), anInstrument, 0);
+			return SendShortMessage((byte)((int)CommandEnum.Program|(int)channel), anInstrument, 0);
 		}
 
 		//--NoteOn
@@ -340,7 +340,7 @@ namespace UnityMidi.Unity
 			OnNoteOnEvent1(channel, aNoteIndex, aVolume);
 			// Note On status is 0x90 with the channel in the low four bits; the volume goes out as
 			// the velocity byte.
-			return SendShortMessage((byte)(0x90|(int)channel), aNoteIndex, aVolume);
+			return SendShortMessage((byte)((int)CommandEnum.NoteOn|(int)channel), aNoteIndex, aVolume);
 		}
 		/// <summary>
 		/// NoteOn
@@ -375,7 +375,7 @@ namespace UnityMidi.Unity
 			OnNoteOffEvent1(channel, aNoteIndex);
 			// Note Off status is 0x80 with the channel in the low four bits, sent with release
 			// velocity 0.
-			return SendShortMessage((byte)(0x80|(int)channel), aNoteIndex, 0);
+			return SendShortMessage((byte)((int)CommandEnum.NoteOff|(int)channel), aNoteIndex, 0);
 		}
 		/// <summary>
 		/// NoteOff
@@ -407,7 +407,7 @@ namespace UnityMidi.Unity
 			if (channel == ChannelEnum.None) return 0;
 			// Pedals go out as Control Change (0xB0) but raise no control event, only
 			// ShortMessageEvent.
-			return SendShortMessage((byte)(0xb0|(int)channel), aPedal, aValue);
+			return SendShortMessage((byte)((int)CommandEnum.Controller|(int)channel), aPedal, aValue);
 		}
 		/// <summary>
 		/// Pedal
@@ -418,7 +418,7 @@ namespace UnityMidi.Unity
 		public static int Pedal(PedalEnum aPedal, byte aValue)
 		{
 			if (channel == ChannelEnum.None) return 0;
-			return SendShortMessage((byte)(0xb0|(int)channel), (byte)aPedal, aValue);
+			return SendShortMessage((byte)((int)CommandEnum.Controller|(int)channel), (byte)aPedal, aValue);
 		}
 
 		//--Controls
@@ -432,7 +432,7 @@ namespace UnityMidi.Unity
 		{
 			if (channel == ChannelEnum.None) return 0;
 			OnControlEvent2(channel, aControl, aValue);
-			return SendShortMessage((byte)(0xb0|(int)channel), (byte)aControl, aValue);
+			return SendShortMessage((byte)((int)CommandEnum.Controller|(int)channel), (byte)aControl, aValue);
 		}
 		/// <summary>
 		/// SendControl
@@ -444,7 +444,7 @@ namespace UnityMidi.Unity
 		{			
 			if (channel == ChannelEnum.None) return 0;
 			OnControlEvent1(channel, aControl, aValue);
-			return SendShortMessage((byte)(0xb0|(int)channel), aControl, aValue);
+			return SendShortMessage((byte)((int)CommandEnum.Controller|(int)channel), aControl, aValue);
 		}
 
 		//--Sound Off Functions
@@ -457,11 +457,10 @@ namespace UnityMidi.Unity
 		public static int AllSoundOff()
 		{
 			int Info = 0;
-			// Sends to all 16 channels whatever the default channel is. Controller 0x78 is All
-			// Sound Off.
+			// Sends to all 16 channels whatever the default channel is.
 			for (int i = 0; i < 16; i++)
 			{
-				Info = SendShortMessage((byte)(0xb0|i), 0x78, 0);
+				Info = SendShortMessage((byte)((int)CommandEnum.Controller|i), (byte)ControlEnum.AllSoundOff, 0);
 			}
 			// Only the result of the last of the 16 sends is returned.
 			return Info;
@@ -479,8 +478,7 @@ namespace UnityMidi.Unity
 			int Info = 0;
 			for (int i = 0; i < 16; i++)
 			{
-				// Controller 0x79 is Reset All Controllers, sent on every channel.
-				Info = SendShortMessage((byte)(0xb0|i), 0x79, 0);
+				Info = SendShortMessage((byte)((int)CommandEnum.Controller|i), (byte)ControlEnum.ResetAllControllers, 0);
 			}			
 			return Info;
 		}		
