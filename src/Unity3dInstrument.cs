@@ -24,9 +24,9 @@ public class Unity3dInstrument : MonoBehaviour {
 			
 			// Resources.LoadAll does not promise any order, so sorting by name ties clip order to
 			// file names; for example, 10 sorts before 2 without zero padding.
-			System.Array.Sort (samples, delegate(AudioClip user1, AudioClip user2)
+			System.Array.Sort (samples, delegate(AudioClip aClip, AudioClip anotherClip)
 			                   {
-				return user1.name.CompareTo(user2.name);	// order ascending by clip name
+				return aClip.name.CompareTo(anotherClip.name);	// order ascending by clip name
 			});
 		}
 		}

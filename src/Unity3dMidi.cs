@@ -53,7 +53,7 @@ public class Unity3dMidi : MonoBehaviour
 		// process midi messages
 		while (messages.Count > 0)
 		{
-			ProceedMessage((MidiMessage)messages[0]);
+			ProcessMessage((MidiMessage)messages[0]);
 			// Messages are handled oldest first, and each is removed only after it has been
 			// processed.
 			messages.RemoveAt(0);
@@ -89,7 +89,7 @@ public class Unity3dMidi : MonoBehaviour
 		}
 	}
 
-	private void ProceedMessage(UnityMidi.Unity.MidiMessage message)
+	private void ProcessMessage(UnityMidi.Unity.MidiMessage message)
 	{
 		switch (message.command)
 		{

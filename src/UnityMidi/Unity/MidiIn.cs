@@ -456,14 +456,14 @@ namespace UnityMidi.Unity
 		/// <returns>MidiOutPlugin.SendShortMessage()'s flag</returns>
 		public static int AllSoundOff()
 		{
-			int Info = 0;
+			int result = 0;
 			// Sends to all 16 channels whatever the default channel is.
 			for (int i = 0; i < 16; i++)
 			{
-				Info = SendShortMessage((byte)((int)CommandEnum.Controller|i), (byte)ControlEnum.AllSoundOff, 0);
+				result = SendShortMessage((byte)((int)CommandEnum.Controller|i), (byte)ControlEnum.AllSoundOff, 0);
 			}
 			// Only the result of the last of the 16 sends is returned.
-			return Info;
+			return result;
 		}
 
 		//--Reset All Controllers
@@ -475,12 +475,12 @@ namespace UnityMidi.Unity
 		/// <returns>MidiOutPlugin.SendShortMessage()'s flag</returns>
 		public static int ResetAllControllers()
 		{
-			int Info = 0;
+			int result = 0;
 			for (int i = 0; i < 16; i++)
 			{
-				Info = SendShortMessage((byte)((int)CommandEnum.Controller|i), (byte)ControlEnum.ResetAllControllers, 0);
+				result = SendShortMessage((byte)((int)CommandEnum.Controller|i), (byte)ControlEnum.ResetAllControllers, 0);
 			}			
-			return Info;
+			return result;
 		}		
 		
 		/// <summary>
