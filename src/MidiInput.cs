@@ -82,6 +82,14 @@ public class MidiInput : MonoBehaviour
 		singleton = this;
 	}
 
+	/// <summary>
+	/// The volume that scales input velocities and the echo: a volume outside 0..1 counts as 1.
+	/// </summary>
+	private float effectiveVolume
+	{
+		get { return volume >= 0f && volume <= 1f ? volume : 1; }
+	}
+
 	// Update is called once per frame
 	void Update ()
 	{
@@ -110,9 +118,8 @@ public class MidiInput : MonoBehaviour
 					var msgOn = new ChannelMessageBuilder();
 					msgOn.Command = ChannelCommand.NoteOn;
 					msgOn.Data1 = midiMessages[i].note;
-					// A volume outside 0..1 counts as 1. For example, velocity 100 at volume 0.5
-					// gives 50, and at volume 3 stays 100.
-					msgOn.Data2 = Mathf.RoundToInt(midiMessages[i].velocity * (volume >= 0f && volume <= 1f ? volume : 1));
+					// For example, velocity 100 at volume 0.5 gives 50, and at volume 3 stays 100.
+					msgOn.Data2 = Mathf.RoundToInt(midiMessages[i].velocity * effectiveVolume);
 					// ChannelEnum.None sends on channel 0.
 					msgOn.MidiChannel = midiChannel == ChannelEnum.None ? 0 : (int)midiChannel;
 					msgOn.Build();
@@ -129,7 +136,7 @@ public class MidiInput : MonoBehaviour
 					var msgOff = new ChannelMessageBuilder();
 					msgOff.Command = ChannelCommand.NoteOff;
 					msgOff.Data1 = midiMessages[i].note;
-					msgOff.Data2 = Mathf.RoundToInt(midiMessages[i].velocity * (volume >= 0f && volume <= 1f ? volume : 1));
+					msgOff.Data2 = Mathf.RoundToInt(midiMessages[i].velocity * effectiveVolume);
 					msgOff.MidiChannel = midiChannel == ChannelEnum.None ? 0 : (int)midiChannel;
 					msgOff.Build();
 					var cmOff = msgOff.Result;
@@ -173,10 +180,9 @@ public class MidiInput : MonoBehaviour
 			}
 		
 			// Every fetched message is echoed, controllers included, and its third byte is
-			// multiplied by volume, which counts as 1 outside 0..1 as for notes. The channel is
-			// ORed into the status byte.
+			// multiplied by effectiveVolume. The channel is ORed into the status byte.
 			if (midiOut)
-				MidiOut.SendShortMessage((byte)(bytes[0] | (midiChannel == ChannelEnum.None ? 0:(int)midiChannel)), bytes[1], (byte)(Mathf.RoundToInt(bytes[2]) * (volume >= 0f && volume <= 1f ? volume : 1))); // Thru
+				MidiOut.SendShortMessage((byte)(bytes[0] | (midiChannel == ChannelEnum.None ? 0:(int)midiChannel)), bytes[1], (byte)(Mathf.RoundToInt(bytes[2]) * effectiveVolume)); // Thru
         }
 	}
 }
